@@ -2,6 +2,7 @@
 // (.NET Message Framing, binary session encoding, SecurityMode.None) for the IKNmCrSevWCF contract.
 // Start: dotnet run --project stubs/AppServer -- <port> [idleSeconds]
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,6 +21,8 @@ namespace KactusAppServer
     static class Servidor
     {
         const string Ns = "http://kactus";
+
+        static readonly Dictionary<string, MethodInfo> Operaciones = typeof(IAppServerService).GetMethods().ToDictionary(m => m.GetCustomAttribute<OperationContractAttribute>().Action);
 
         static void Main(string[] args)
         {
@@ -83,7 +86,7 @@ namespace KactusAppServer
         static Message Despacha(Servicio servicio, Message peticion)
         {
             var version = peticion.Version;
-            var metodo = typeof(IAppServerService).GetMethods().First(m => m.GetCustomAttribute<OperationContractAttribute>().Action == peticion.Headers.Action);
+            var metodo = Operaciones[peticion.Headers.Action];
             var conocidos = metodo.GetCustomAttributes<ServiceKnownTypeAttribute>().Select(k => k.Type).ToArray();
             var parametros = metodo.GetParameters();
             var valores = new object[parametros.Length];
