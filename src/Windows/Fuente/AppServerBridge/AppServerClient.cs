@@ -13,7 +13,7 @@ namespace AppServerBridge
     [Guid("8C611ECD-CEED-49CE-9E23-50543173934D")]
     public interface IAppServerClient
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);        
         DateTime BuscarFechaServidor();
@@ -35,8 +35,8 @@ namespace AppServerBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public AppServerClient()
         {
@@ -47,7 +47,7 @@ namespace AppServerBridge
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             int rResultado;
             rResultado = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (rResultado == 1)
@@ -537,11 +537,11 @@ namespace AppServerBridge
 
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            this.com = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            this.com = new ServiceWrapper<ServiceReference.IAppServerService>(host, port).Channel;
 
         }
 
