@@ -30,7 +30,7 @@ namespace AppServerBridge
     public class AppServerClient : IAppServerClient, IDisposable, Midas.IAppServer
     {
         ServiceReference.IAppServerService com;
-        private string Message = ("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente");
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         private object g_data_in;
         private object g_data_out;
@@ -99,7 +99,7 @@ namespace AppServerBridge
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             object[] r2;
-            object xRes, xRes2, xRes3;
+            object xRes;
 
             if (CommandText == null)
                 CommandText = "";
@@ -129,16 +129,16 @@ namespace AppServerBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                xRes2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref r2, ref OwnerData);
+                xRes = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref r2, ref OwnerData);
                 Params = "";
-                return xRes2;
+                return xRes;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                xRes3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref r2, ref OwnerData);
+                xRes = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref r2, ref OwnerData);
                 Params = "";
-                return xRes3;
+                return xRes;
             }
             catch (Exception ex)
             {
@@ -497,10 +497,6 @@ namespace AppServerBridge
         {
             object[] r, r2;
             int nRetorno;
-            object[] r3, r4;
-            int nRetorno3;
-            object[] r5, r6;
-            int nRetorno5;
 
             try
             {
@@ -516,18 +512,18 @@ namespace AppServerBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                r3 = (object[])(pDataIN);
-                nRetorno3 = this.com.EjecutarSQL(r3, out r4, out pStError);
-                pDataOUT = r4;
-                return nRetorno3;
+                r = (object[])(pDataIN);
+                nRetorno = this.com.EjecutarSQL(r, out r2, out pStError);
+                pDataOUT = r2;
+                return nRetorno;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                r5 = (object[])(pDataIN);
-                nRetorno5 = this.com.EjecutarSQL(r5, out r6, out pStError);
-                pDataOUT = r6;
-                return nRetorno5;
+                r = (object[])(pDataIN);
+                nRetorno = this.com.EjecutarSQL(r, out r2, out pStError);
+                pDataOUT = r2;
+                return nRetorno;
             }
             catch (Exception e)
             {
